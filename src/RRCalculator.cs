@@ -3,7 +3,6 @@ using BoatTutorial;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Unity.Jobs;
 using UnityEngine;
 
 /// <summary>

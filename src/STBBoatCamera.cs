@@ -32,7 +32,7 @@ public class STBBoatCamera : MonoBehaviour
     private void LateUpdate()
     {
         var raceState = STBRaceManager.instance.GetRaceState();
-        if (raceState == STBRaceManager.RACE_STATE.INITIAL)
+        if (raceState == STBRaceManager.RACE_STATE.PRE)
             return;
 
         Vector3 boatPosition = boatTransform.position;

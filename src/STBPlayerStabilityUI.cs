@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 
 using UnityEngine.UI; 
 using UnityEngine.UI.Extensions;

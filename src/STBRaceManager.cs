@@ -1,5 +1,3 @@
-using DigitalRuby.MeshExplode;
-using DigitalRuby.RainMaker;
 using DigitalRuby.WeatherMaker;
 using Prime31.ZestKit;
 using System;

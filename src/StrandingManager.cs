@@ -35,7 +35,7 @@ public class StrandingManager : MonoBehaviour
 		if (raceManager == null || t == null || waterController == null) return;
 
 		var raceState = raceManager.GetRaceState();
-		if (raceState == STBRaceManager.RaceState.None) return;
+		if (raceState == STBRaceManager.RACE_STATE.PRE) return;
 		
 		var boatControllers = raceManager.GetAllBoatControllers();
 		for (var i = 0; i < boatControllers.Count; i++) {

@@ -11,6 +11,7 @@ public class VersionChecker : MonoBehaviour
 	private const string upToDateText = "<color=#fd0>De game is up-to-date</color> (%version%)";
 
 	public Text versionText;
+	public string versionUrl = "https://www.versioncheck.example/version";
 
 	private string originalString;
 
@@ -21,7 +22,7 @@ public class VersionChecker : MonoBehaviour
 		// keeps the placeholder for the later replacements.
 		versionText.text = originalString.Replace("%version%", "(" + Application.version + ")");
 
-		UnityWebRequest www = UnityWebRequest.Get("https://www.versioncheck.example/version");
+		UnityWebRequest www = UnityWebRequest.Get(versionUrl);
 		yield return www.SendWebRequest();
 
 		if (www.error == null)

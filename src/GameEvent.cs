@@ -1,0 +1,4 @@
+// Base class of everything sent through Events.
+public class GameEvent
+{
+}
