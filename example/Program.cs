@@ -66,6 +66,7 @@ public static class Program
         Console.WriteLine($"[dump] {Host.PathOf(go)} position {t.position} rotation {t.eulerAngles} active {go.activeInHierarchy}");
         foreach (var c in go.GetComponents<Component>())
         {
+            if (c is Transform) continue;
             Console.WriteLine("  " + c.GetType().Name);
             foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                 Console.WriteLine("    " + f.Name + " = " + Show(f.GetValue(c)));

@@ -162,7 +162,7 @@ public static partial class Scenes
         var drag = raft.GetComponent<DragCoefficient>();
         drag.rigidbody = rb;
         drag.dragCoefficientCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
-        drag.dragMin = 0.4f; drag.dragMax = 1.5f;
+        drag.dragMin = 1f; drag.dragMax = 2f;
         drag.angularDragMin = 1.5f; drag.angularDragMax = 3f;
         raft.GetComponent<TrailFlattener>().lineRenderers = new[] { trail };
         return raft;

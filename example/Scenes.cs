@@ -20,6 +20,14 @@ public static partial class Scenes
         foreach (var c in configs.Values) c.raftRace.vessels = new[] { raftPrefab };
         Host.RegisterScene("Overworld", BuildOverworld);
         Host.RegisterScene("MainMenu", BuildMainMenu);
+        Host.RegisterScene("Harbour", BuildHarbour);
+        Host.RegisterScene("Race", BuildRace);
+        Host.RegisterScene("Cargo", BuildCargo);
+        Host.RegisterScene("DragRace", BuildDragRace);
+        Host.RegisterScene("Instructor", BuildInstructor);
+        Host.RegisterScene("Online", BuildOnline);
+        Host.RegisterScene("Sandbox", BuildSandbox);
+        Host.RegisterScene("Demo", BuildDemo);
     }
 
     static GameConfig Config(string name, bool race, params string[] scenes)

@@ -28,7 +28,8 @@ namespace UnityEngine
     {
         internal bool m_Destroyed;
         internal bool m_IsAsset;
-        public string name { get; set; } = "";
+        public virtual string name { get => m_Name; set => m_Name = value; }
+        string m_Name = "";
         public HideFlags hideFlags { get; set; }
 
         public static bool operator ==(Object a, Object b)
@@ -101,7 +102,7 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject.transform;
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-        public new string name { get => m_GameObject.name; set => m_GameObject.name = value; }
+        public override string name { get => m_GameObject.name; set => m_GameObject.name = value; }
         public bool CompareTag(string t) => m_GameObject.CompareTag(t);
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type t) => m_GameObject.GetComponent(t);
