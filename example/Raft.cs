@@ -9,23 +9,29 @@ public static partial class Scenes
     public static GameObject raftPrefab, coinPrefab;
     public static Material raftMaterial;
 
-    // A closed box mesh whose faces wind outward (normal = Cross(b - a, c - a)).
-    public static Mesh BoxMesh(Vector3 size, Vector3 center = default)
+    // A closed box mesh whose faces wind outward (normal = Cross(b - a, c - a)), each face cut into
+    // cells of at most `cell` metres so buoyancy acts close to where the pressure is.
+    public static Mesh BoxMesh(Vector3 size, Vector3 center = default, float cell = 100f)
     {
-        var h = size / 2f;
         var verts = new List<Vector3>();
         var tris = new List<int>();
         for (int axis = 0; axis < 3; axis++)
             for (int sign = -1; sign <= 1; sign += 2)
             {
-                var n = Vector3.zero; n[axis] = sign;
-                var u = Vector3.zero; u[(axis + 1) % 3] = 1;
-                var v = Vector3.zero; v[(axis + 2) % 3] = 1;
-                var c = new[] { n - u - v, n + u - v, n + u + v, n - u + v };
-                if (Vector3.Dot(Vector3.Cross(c[1] - c[0], c[2] - c[0]), n) < 0) System.Array.Reverse(c);
-                int b = verts.Count;
-                foreach (var p in c) verts.Add(center + Vector3.Scale(p, h));
-                tris.AddRange(new[] { b, b + 1, b + 2, b, b + 2, b + 3 });
+                int ua = (axis + 1) % 3, va = (axis + 2) % 3;
+                int nu = Mathf.CeilToInt(size[ua] / cell), nv = Mathf.CeilToInt(size[va] / cell);
+                var n = Vector3.zero; n[axis] = sign * size[axis] / 2;
+                var u = Vector3.zero; u[ua] = size[ua];
+                var v = Vector3.zero; v[va] = size[va];
+                bool flip = Vector3.Dot(Vector3.Cross(u, v), n) < 0;
+                for (int i = 0; i < nu; i++)
+                    for (int j = 0; j < nv; j++)
+                    {
+                        int b = verts.Count;
+                        foreach (var (di, dj) in new[] { (0, 0), (1, 0), (1, 1), (0, 1) })
+                            verts.Add(center + n + u * ((i + di) / (float)nu - 0.5f) + v * ((j + dj) / (float)nv - 0.5f));
+                        tris.AddRange(flip ? new[] { b, b + 2, b + 1, b, b + 3, b + 2 } : new[] { b, b + 1, b + 2, b, b + 2, b + 3 });
+                    }
             }
         var mesh = new Mesh { name = "Box" };
         mesh.vertices = verts.ToArray();
@@ -70,7 +76,8 @@ public static partial class Scenes
 
         // The hull: 3 m wide, 1 m high, 5 m long; also the one visual hull the calculator copies.
         var hulls = Obj("Hulls", t);
-        var hull = Visual("Hull", hulls.transform, Vector3.zero, new Vector3(3f, 1f, 5f));
+        var hull = Visual("Hull", hulls.transform, Vector3.zero, Vector3.one);
+        hull.GetComponent<MeshFilter>().sharedMesh = BoxMesh(new Vector3(3f, 1f, 5f), Vector3.zero, 0.5f);
         hull.tag = "VesselMainCollisionShape";
         hull.AddComponent<MeshCollider>().sharedMesh = hull.GetComponent<MeshFilter>().sharedMesh;
 
