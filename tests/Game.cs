@@ -24,4 +24,16 @@ public abstract class Game
     protected bool Printed(string text) => output.Any(l => l.Contains(text));
     protected static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
     protected static GameObject Named(string name) => GameObject.Find(name);
+
+    // Starts a stand-in server from stubs/ (StabilityEngine, Relay) on a port; killed by Dispose.
+    protected static System.Diagnostics.Process StartServer(string project, int port)
+    {
+        var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory);
+        while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+        var dll = System.IO.Path.Combine(dir.FullName, "stubs", project, "bin", "Debug", "net10.0", project + ".dll");
+        var info = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{dll}\" {port}") { RedirectStandardOutput = true };
+        var process = System.Diagnostics.Process.Start(info);
+        process.StandardOutput.ReadLine();
+        return process;
+    }
 }
