@@ -71,6 +71,8 @@ public static class Program
             foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                 Console.WriteLine("    " + f.Name + " = " + Show(f.GetValue(c)));
             if (c is Rigidbody rb) Console.WriteLine($"    mass = {rb.mass}\n    centerOfMass = {rb.centerOfMass}\n    velocity = {rb.velocity}");
+            foreach (var p in new[] { "isOn", "value", "text", "fillAmount", "sprite" })
+                if (c.GetType().Namespace == "UnityEngine.UI" && c.GetType().GetProperty(p) is PropertyInfo pi) Console.WriteLine("    " + p + " = " + Show(pi.GetValue(c)));
             if (c is Camera cam) Console.WriteLine($"    pixelRect = {cam.pixelRect}\n    rect = {cam.rect}");
         }
     }
