@@ -190,8 +190,8 @@ public class NetworkLayerTCP
 		whenConnected.RemoteEndPoint = connectEnd;
 		whenConnected.UserToken = socket;
 		
-		socket.ConnectAsync(whenConnected);
 		state = NetworkState.CONNECTING;
+		if (!socket.ConnectAsync(whenConnected)) OnConnected(socket, whenConnected);
 	}
 	
 	/// <summary>

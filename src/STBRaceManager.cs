@@ -549,9 +549,7 @@ public class STBRaceManager : MonoBehaviour
             if (player.boatController != playerBoatController)
                 continue;
 
-            // Unlike the other lookups this has no modulo, so a nextGoal equal to the element
-            // count is passed straight to GetElement.
-            var element = track.GetElement(player.nextGoal);
+            var element = track.GetElement(player.nextGoal % track.GetTrackElementCount());
             var prevElement = track.GetElement((player.nextGoal - 1) < 0 ? (track.GetTrackElementCount() - 1) : (player.nextGoal - 1));
             Vector3 buoy = Vector3.Lerp(element.leftBuoy.transform.position, element.rightBuoy.transform.position, 0.5f);
             Vector3 prevBuoy = Vector3.Lerp(prevElement.leftBuoy.transform.position, prevElement.rightBuoy.transform.position, 0.5f);
