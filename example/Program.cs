@@ -77,13 +77,16 @@ public static class Program
         }
     }
 
-    static string Show(object v)
+    static string Show(object v, int depth = 0)
     {
+        var type = v?.GetType();
+        if (depth == 0 && type != null && type.IsClass && !(v is UnityEngine.Object) && !(v is string) && !(v is System.Collections.IEnumerable) && !(type.Namespace ?? "").StartsWith("UnityEngine") && !(type.Namespace ?? "").StartsWith("System"))
+            return "{" + string.Join(", ", type.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => f.Name + "=" + Show(f.GetValue(v), 1))) + "}";
         if (v is UnityEngine.Object o) return o == null ? "null" : o.name;
         if (v is string s) return s.Replace("\n", "\\n");
         if (v is System.Collections.IEnumerable e && !(v is string))
         {
-            var items = e.Cast<object>().Select(Show).ToList();
+            var items = e.Cast<object>().Select(x => Show(x, depth)).ToList();
             return "[" + string.Join(", ", items.Take(40)) + (items.Count > 40 ? ", ..." : "") + "]";
         }
         return v?.ToString() ?? "null";

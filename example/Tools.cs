@@ -7,7 +7,8 @@ using UnityEngine.UI;
 // weather and tween demos.
 public static partial class Scenes
 {
-    // Scene 6: one raft steered by the instructor controller, watched by an orbiting camera.
+    // Scene 6: one raft steered by the instructor controller, watched by an orbiting camera. The
+    // raft starts on the Harbour's spawn line, mid-course, heading for its gates and pads.
     public static void BuildInstructor()
     {
         var raft = Object.Instantiate(raftPrefab, new Vector3(0, 0.2f, 0), Quaternion.identity);
@@ -21,29 +22,17 @@ public static partial class Scenes
         var instructor = Obj("Instructor", null, typeof(InstructorBoatController)).GetComponent<InstructorBoatController>();
         instructor.boatController = raft.GetComponent<STDBoatController>();
         instructor.cameraController = rig;
-        Pad(BoatPowers.POWER_UP.CATAMARAN, new Vector3(0, 0, -20));
     }
 
-    static PowerUpTrigger Pad(BoatPowers.POWER_UP power, Vector3 position)
-    {
-        var go = Obj("Pad " + power, null, position, typeof(BoxCollider), typeof(PowerUpTrigger));
-        var box = go.GetComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.size = new Vector3(10, 4, 4);
-        var pad = go.GetComponent<PowerUpTrigger>();
-        pad.powerUp = power;
-        return pad;
-    }
-
-    // Scene 8 (run with --editor): each tool on its own named object.
+    // Scene 8 (run with --editor): each tool on its own named object. The stand-in has no collision
+    // response, so the free bodies float without gravity.
     public static void BuildSandbox()
     {
-        EventSystem();
         var stability = Obj("Stability", null, typeof(Stability)).GetComponent<Stability>();
         stability.totaalGewicht = 3f;
         stability.zwpt = new Vector3(3f, 0.5f, 0.2f);
         stability.jerryCans = new StabPhysics.JerryCan[3];
-        for (int i = 0; i < 3; i++) stability.jerryCans[i] = new StabPhysics.JerryCan { position = new Vector3(i, 0, 0), fillPercentage = 1f };
+        for (int i = 0; i < 3; i++) stability.jerryCans[i] = new StabPhysics.JerryCan { position = new Vector3(i, 0, 0) };
 
         Obj("TouchBox", null, typeof(SDBInput));
 
@@ -60,11 +49,11 @@ public static partial class Scenes
         com.centerOfMass = new Vector3(0, -0.5f, 0.25f);
 
         var shifter = Obj("WeightShifter", null, new Vector3(0, 0, 30), typeof(WeightShifter)).GetComponent<WeightShifter>();
-        shifter.joint = Obj("ShiftedWeight", shifter.transform, new Vector3(0, 0, 1), typeof(FixedJoint)).GetComponent<FixedJoint>();
         shifter.minYaw = -30f;
         shifter.maxYaw = 30f;
 
-        // A deck heeled 20 degrees: the cargo rolls to the low side.
+        // A deck heeled 20 degrees: the cargo rolls to the low side (at the default 0.2 roll speed no
+        // heel leaves the dead zone).
         var roller = Obj("CargoRoller", null, new Vector3(0, 0, 40), typeof(CargoRoller)).GetComponent<CargoRoller>();
         roller.transform.rotation = Quaternion.Euler(0, 0, 20);
         roller.rollSpeed = 2f;
@@ -83,6 +72,7 @@ public static partial class Scenes
     // Scene 9: the weather asset's demo scripts and the tween tester.
     public static void BuildDemo()
     {
+        // Orthographic: the 2D pan measures the view's width at depth 0, where a perspective view has none.
         var cam = MainCamera(new Vector3(0, 0, -10), Vector3.zero);
         cam.orthographic = true;
         cam.gameObject.AddComponent<WeatherMakerDemoScript2D>();

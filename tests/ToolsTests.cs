@@ -20,14 +20,24 @@ public class ToolsTests : Game
     }
 
     [Fact]
-    public void UpsideDownRaftIsRightedAfterThreeSecondsAndTheViewLeavesTheSideStrip()
+    public void ArrowsOrbitTheCameraAndAnUpsideDownRaftIsRightedAfterThreeSeconds()
     {
         var boat = Instructor();
+        var rig = Find<STBCamera>();
         CapsizedEvent raised = null;
         System.Action<CapsizedEvent> listen = e => raised = e;
         Events.instance.AddListener(listen);
         boat.transform.rotation = Quaternion.Euler(0, 30, 180);
-        Frames(170);
+        Key(KeyCode.LeftArrow, true);
+        Key(KeyCode.DownArrow, true);
+        Frames(60); // 45 degrees a second
+        Assert.Equal(45f, rig.rotationX, 2);
+        Assert.Equal(-7.5f, rig.rotationY);
+        Key(KeyCode.LeftArrow, false);
+        Key(KeyCode.DownArrow, false);
+        Key(KeyCode.UpArrow, true);
+        Frames(110);
+        Assert.Equal(-70f, rig.rotationY);
         Assert.True(boat.transform.up.y < 0);
         Assert.Null(raised);
         Frames(15);
@@ -42,29 +52,17 @@ public class ToolsTests : Game
     }
 
     [Fact]
-    public void ArrowsOrbitTheCameraWithPitchKeptInRange()
-    {
-        Instructor();
-        var rig = Find<STBCamera>();
-        Hold(KeyCode.LeftArrow, 60);
-        Assert.Equal(45f, rig.rotationX, 2);
-        Hold(KeyCode.DownArrow, 120);
-        Assert.Equal(-7.5f, rig.rotationY);
-        Hold(KeyCode.UpArrow, 240);
-        Assert.Equal(-70f, rig.rotationY);
-    }
-
-    [Fact]
     public void InInstructorModeTheCatamaranPadTogglesInsteadOfTimingOut()
     {
         var boat = Instructor();
         var pad = Object.FindObjectsOfType<PowerUpTrigger>().First(p => p.powerUp == BoatPowers.POWER_UP.CATAMARAN).transform.position;
         var catamaran = boat.powers.catamaranVisuals;
+        GameConfig.instance.raftRace.catamaranTime = 0.5f;
         boat.transform.position = pad;
         Frames(2);
         Assert.True(catamaran.activeSelf);
         boat.transform.position = pad + Vector3.up * 50;
-        Frames(400);
+        Frames(60);
         Assert.True(catamaran.activeSelf);
         boat.transform.position = pad;
         Frames(2);
@@ -167,7 +165,9 @@ public class ToolsTests : Game
         var tester = Named("ZestKitTester").transform;
         var clones = Enumerable.Range(1, tester.childCount - 1).Select(tester.GetChild).ToList();
         Assert.Equal(System.Enum.GetNames(typeof(EaseType)), clones.Select(c => c.name));
-        Assert.All(clones, c => Assert.InRange(c.localPosition.y, 0f, 30f));
+        // Two seconds in, every clone is partway up its third leg, each at its own ease.
+        Assert.All(clones, c => Assert.InRange(c.localPosition.y, 0.01f, 29.99f));
+        Assert.Equal(5, clones.Select(c => c.localPosition.y).Distinct().Count());
         Assert.Equal(Vector3.zero, tester.GetChild(0).localPosition);
         Assert.Equal(120f, clones[4].localPosition.x);
     }
