@@ -15,21 +15,9 @@ public static partial class Scenes
             BuildHarbour();
         }
 
-        var manager = Obj("RaceManager", null, typeof(STBRaceManager)).GetComponent<STBRaceManager>();
-        manager.countDownCanvas = Canvas("CountDown");
-        manager.countDownText = Label("Text", manager.countDownCanvas.transform, "");
-        manager.raceCanvas = Canvas("RaceCanvas");
-        var race = manager.raceCanvas.transform;
-        manager.blackBars = Rect("BlackBars", race, Screen.width, Screen.height);
-        manager.fourPlayerVerticalScreenDivider = Rect("Divider", race, 4, Screen.height).gameObject;
-        manager.timeText = Label("Time", race, "");
+        RaceManager();
 
-        var cam = Obj("PlayerCamera", null, new Vector3(0f, 12f, 25f), typeof(STBBoatCamera), typeof(AudioListener));
-        Obj("Camera", cam.transform, typeof(Camera));
-        var follow = cam.GetComponent<STBBoatCamera>();
-        follow.distance = -12f; // behind: a raft travels along its -z
-        follow.height = 7f;
-        follow.lerpDampValue = 3f;
+        PlayerCamera();
         Obj("WeatherMaker", null, typeof(WeatherMakerScript));
 
         // Two copies of the Raft named after their slot, so each process's rafts tell apart: in the

@@ -110,7 +110,8 @@ public static partial class Scenes
         Trigger<LoadLevelOnTrigger>("Exit", null, new Vector3(0f, 0f, 30f), new Vector3(60f, 10f, 6f));
     }
 
-    public static void BuildRace()
+    // STBRaceManager with its count-down and race canvases (Race and Online scenes).
+    public static STBRaceManager RaceManager()
     {
         var manager = Obj("RaceManager", null, typeof(STBRaceManager)).GetComponent<STBRaceManager>();
         manager.countDownCanvas = Canvas("CountDown");
@@ -120,17 +121,30 @@ public static partial class Scenes
         manager.blackBars = Rect("BlackBars", race, Screen.width, Screen.height);
         manager.fourPlayerVerticalScreenDivider = Rect("Divider", race, 4, Screen.height).gameObject;
         manager.timeText = Label("Time", race, "");
+        return manager;
+    }
 
-        var players = Obj("LocalMultiplayerManager", null, typeof(LocalMultiplayerManager)).GetComponent<LocalMultiplayerManager>();
-        players.menuCanvas = Canvas("PlayerMenu");
-        players.twoPlayerButton = UI<Button>("TwoPlayerButton", players.menuCanvas.transform);
-        players.fourPlayerButton = UI<Button>("FourPlayerButton", players.menuCanvas.transform);
+    // The boat camera: STBBoatCamera and AudioListener on the root, the Camera on a child.
+    public static GameObject PlayerCamera()
+    {
         var cam = Obj("PlayerCamera", null, new Vector3(0f, 12f, 25f), typeof(STBBoatCamera), typeof(AudioListener));
         Obj("Camera", cam.transform, typeof(Camera));
         var follow = cam.GetComponent<STBBoatCamera>();
         follow.distance = -12f; // behind: a raft travels along its -z
         follow.height = 7f;
         follow.lerpDampValue = 3f;
+        return cam;
+    }
+
+    public static void BuildRace()
+    {
+        RaceManager();
+
+        var players = Obj("LocalMultiplayerManager", null, typeof(LocalMultiplayerManager)).GetComponent<LocalMultiplayerManager>();
+        players.menuCanvas = Canvas("PlayerMenu");
+        players.twoPlayerButton = UI<Button>("TwoPlayerButton", players.menuCanvas.transform);
+        players.fourPlayerButton = UI<Button>("FourPlayerButton", players.menuCanvas.transform);
+        var cam = PlayerCamera();
         players.cameraPrefab = cam;
 
         Obj("WeatherMaker", null, typeof(WeatherMakerScript));
