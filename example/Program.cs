@@ -21,14 +21,21 @@ public static class Program
             return 1;
         }
         Scenes.Register();
+        // Preferences outlive a start, as the engine keeps them.
+        Host.prefsPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RaftRace", "prefs.txt");
         Host.realTime = !args.Contains("--fast");
         Host.isEditor = args.Contains("--editor");
         Host.LoadScene(rest[0]);
         foreach (var step in rest.Skip(1))
         {
             if (Host.quitRequested) break;
-            Run(step);
+            // As the engine's event system does, an exception from the game's handlers is logged
+            // and the steps go on.
+            try { Run(step); }
+            catch (Exception e) { Debug.LogException(e); }
         }
+        // The engine saves the preferences when the game quits.
+        PlayerPrefs.Save();
         return 0;
     }
 

@@ -107,7 +107,7 @@ public static partial class Scenes
         var menu = Obj("MainMenu", null, typeof(MainMenu)).GetComponent<MainMenu>();
 
         var cards = Rect("Cards", canvas);
-        var template = Rect("LevelCard", cards, 300, 400).gameObject;
+        var template = Rect("LevelCard", cards, 300, 400, typeof(Button)).gameObject;
         var card = Rect("Card", template.transform, 300, 400);
         var image = Rect("Image", card, 300, 300, typeof(Image));
         var mask = Rect("Mask", image, 300, 300);

@@ -7,13 +7,20 @@ using Xunit;
 public class MainMenuTests : Game
 {
     [Fact]
-    public void HoldingConfirmOnTheFirstCardLoadsThatConfigsScenes()
+    public void ArrowKeysMoveTheSelectedCardAndHoldingConfirmLoadsItsConfig()
     {
         Load("MainMenu", 5);
+        var cards = Named("Cards").transform; // the template, then one clone per level
+        Hold(KeyCode.LeftArrow, 1);
+        Assert.Same(cards.GetChild(1).gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+        Hold(KeyCode.RightArrow, 1);
+        Hold(KeyCode.DownArrow, 1);
+        Hold(KeyCode.LeftArrow, 1);
+        Assert.Same(cards.GetChild(2).gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
         Hold(KeyCode.Return, 80);
-        Assert.Equal("Race", GameConfig.selectedConfig);
+        Assert.Equal("CargoRace", GameConfig.selectedConfig);
         Assert.True(Printed("[scene] Harbour"));
-        Assert.True(Printed("[scene] Race"));
+        Assert.True(Printed("[scene] Cargo"));
     }
 
     [Fact]

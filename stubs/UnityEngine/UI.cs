@@ -177,6 +177,22 @@ namespace UnityEngine.EventSystems
         public GameObject currentSelectedGameObject => m_Selected ? m_Selected : null;
         public void SetSelectedGameObject(GameObject selected) => m_Selected = selected;
 
+        // Arrow keys move the selection to the next or previous active sibling that has a
+        // Selectable; sibling order stands in for the layout the engine navigates by.
+        void Update()
+        {
+            var selected = currentSelectedGameObject;
+            int step = Input.GetKeyDown(KeyCode.RightArrow) || Input.GetKeyDown(KeyCode.DownArrow) ? 1
+                : Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKeyDown(KeyCode.UpArrow) ? -1 : 0;
+            if (selected == null || step == 0 || selected.transform.parent == null) return;
+            var parent = selected.transform.parent;
+            for (int i = selected.transform.GetSiblingIndex() + step; i >= 0 && i < parent.childCount; i += step)
+            {
+                var next = parent.GetChild(i).gameObject;
+                if (next.activeInHierarchy && next.GetComponent<UI.Selectable>() != null) { m_Selected = next; return; }
+            }
+        }
+
         void OnEnable() => s_Current = this;
         void OnDisable() { if (ReferenceEquals(s_Current, this)) s_Current = null; }
     }
