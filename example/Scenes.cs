@@ -51,7 +51,7 @@ public static partial class Scenes
         Config("Race", true, "Harbour", "Race");
         Config("CargoRace", true, "Harbour", "Race", "Cargo").raftRace.cargoActive = true;
         Config("DragRace", true, "Harbour", "Race", "DragRace");
-        Config("Instructor", false, "Harbour", "Instructor").raftRace.instructorModeEnabled = true;
+        Config("Instructor", false, "Instructor").raftRace.instructorModeEnabled = true;
         Config("Online", true, "Harbour", "Online");
     }
 

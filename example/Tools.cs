@@ -3,14 +3,20 @@ using Prime31.ZestKit;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Scenes 6, 8 and 9: instructor mode (on top of the Harbour), the editor and touch tools, and the
+// Scenes 6, 8 and 9: instructor mode, the editor and touch tools, and the
 // weather and tween demos.
 public static partial class Scenes
 {
-    // Scene 6: one raft steered by the instructor controller, watched by an orbiting camera. The
-    // raft starts on the Harbour's spawn line, mid-course, heading for its gates and pads.
+    // Scene 6: open sea without a track (instructor mode runs with no race manager): one raft
+    // steered by the instructor controller, watched by an orbiting camera, heading for a catamaran
+    // pad.
     public static void BuildInstructor()
     {
+        Water();
+        Audio();
+        EventSystem();
+        Trigger<PowerUpTrigger>("Catamaran", null, new Vector3(0f, 0f, -30f), new Vector3(36f, 4f, 3f)).GetComponent<PowerUpTrigger>().powerUp = BoatPowers.POWER_UP.CATAMARAN;
+        Obj("SceneLoader", null, typeof(SimpleSceneLoader));
         var raft = Object.Instantiate(raftPrefab, new Vector3(0, 0.2f, 0), Quaternion.identity);
         raft.name = "Raft";
         var rig = Obj("InstructorCamera", null, typeof(STBCamera)).GetComponent<STBCamera>();

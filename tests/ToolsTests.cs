@@ -2,18 +2,15 @@ using System.Linq;
 using DigitalRuby.WeatherMaker;
 using Prime31.ZestKit;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class ToolsTests : Game
 {
-    // The Instructor config: the Harbour, then the Instructor scene on top.
+    // The Instructor config: the Instructor scene alone.
     STDBoatController Instructor()
     {
         GameConfig.selectedConfig = "Instructor";
-        Load("Harbour", 0);
-        SceneManager.LoadScene("Instructor", LoadSceneMode.Additive);
-        Frames(2);
+        Load("Instructor", 2);
         var boat = Find<InstructorBoatController>().boatController;
         boat.boatRigidbody.isKinematic = true;
         return boat;
