@@ -332,7 +332,19 @@ namespace UnityEngine
     {
         // The label of the button the host clicked this frame (Host.ClickGui); cleared after OnGUI.
         internal static string s_Pending;
-        public static bool Button(string text) => text != null && text == s_Pending;
+        // The buttons drawn this frame and the last list printed.
+        internal static readonly List<string> s_Drawn = new List<string>();
+        internal static string s_Shown = "[gui]";
+        public static bool Button(string text) { s_Drawn.Add(text); return text != null && text == s_Pending; }
         public static void Label(string text) { }
+
+        // Prints the frame's buttons as one line when they differ from the last list printed.
+        internal static void EndFrame()
+        {
+            var line = s_Drawn.Count == 0 ? "[gui]" : "[gui] " + string.Join(" | ", s_Drawn);
+            s_Drawn.Clear();
+            s_Pending = null;
+            if (line != s_Shown) Host.output(s_Shown = line);
+        }
     }
 }
