@@ -114,7 +114,7 @@ public class StabPhysics {
 		t = (n.x / 2.0f);
 		Debug.Log(rho + ", " + e + ", " + w);
 
-		if (e * n.y > parameters.totaal_gewicht) {
+		if (e * n.y < parameters.totaal_gewicht) {
 			results.sunkByWeight = true;
 		}
 

@@ -80,6 +80,17 @@ public class ToolsTests : Game
         Assert.Equal(0f, results.trimhoek, 4);
     }
 
+    [Theory]
+    [InlineData(3f, false)] // three cans carry 6
+    [InlineData(7f, true)]
+    public void JerryCansSinkOnlyUnderMoreWeightThanTheyCarry(float weight, bool sunk)
+    {
+        var cans = new StabPhysics.JerryCan[3];
+        for (int i = 0; i < 3; i++) cans[i] = new StabPhysics.JerryCan { position = new Vector3(i, 0, 0) };
+        var results = StabPhysics.Calculate(new StabPhysics.StabilityParameters { totaal_gewicht = weight, jerryCans = cans });
+        Assert.Equal(sunk, results.sunkByWeight);
+    }
+
     [Fact]
     public void TouchSliderAxisAndHeelMoveTheSandboxTools()
     {
