@@ -17,8 +17,14 @@ public static partial class Scenes
 
         RaceManager();
 
-        PlayerCamera();
+        // The countdown's fly-over camera is cloned from the LocalMultiplayerManager's camera; a
+        // disabled one spawns no local players.
+        var players = Obj("LocalMultiplayerManager", null, typeof(LocalMultiplayerManager)).GetComponent<LocalMultiplayerManager>();
+        players.cameraPrefab = PlayerCamera();
+        players.enabled = false;
         Obj("WeatherMaker", null, typeof(WeatherMakerScript));
+        Obj("StrandingManager", null, typeof(StrandingManager));
+        Obj("CoinManager", null, typeof(CoinManager));
 
         // Two copies of the Raft named after their slot, so each process's rafts tell apart: in the
         // host's game "RaftGuest(Clone)" is the mirrored one, in the guest's "RaftHost(Clone)".

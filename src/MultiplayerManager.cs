@@ -106,6 +106,22 @@ public class MultiplayerManager : MonoBehaviour
 
         menuCanvas.gameObject.SetActive(false);
 
+        STBRaceManager.instance.SetupTwoPlayerRace(
+            new STBRaceManager.RacePlayerInfo {
+                ui = spawnedPlayer.GetComponentInChildren<STBPlayerStabilityUI>(),
+                boatController = spawnedLocalPlayer,
+                camera = camera,
+                boatCollider = spawnedPlayer.GetComponentInChildren<BoatTutorial.BoatPhysics>().meshCollider,
+                playerIndex = 0,
+            },
+            new STBRaceManager.RacePlayerInfo {
+                ui = otherPlayerObject.GetComponentInChildren<STBPlayerStabilityUI>(),
+                boatController = otherPlayer,
+                camera = camera,
+                boatCollider = otherPlayer.GetComponent<BoatTutorial.BoatPhysics>().meshCollider,
+                playerIndex = 1,
+            }
+        );
         STBRaceManager.instance.GoToRaceState(STBRaceManager.RACE_STATE.COUNTDOWN);
 
 

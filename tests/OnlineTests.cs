@@ -96,6 +96,18 @@ public class OnlineTests : Game
     }
 
     [Fact]
+    public void AfterTheCountdownWSteersTheLocalRaft()
+    {
+        var manager = LoadOnline();
+        Click("Join");
+        Frames(320);
+        Assert.Equal(new[] { "3", "2", "1", "GO!" }, output.Where(l => l.StartsWith("[ui] CountDown/Text: ")).Select(l => l.Substring(21)).ToArray());
+        var start = manager.spawnedLocalPlayer.transform.position;
+        Hold(KeyCode.W, 120);
+        Assert.True(manager.spawnedLocalPlayer.transform.position.z < start.z - 5f);
+    }
+
+    [Fact]
     public void TheNetworkLayerIsRefusedThenConnectsAndReconnects()
     {
         var layer = new NetworkLayerTCP();
