@@ -202,7 +202,7 @@ public class STDBoatController : MonoBehaviour
 
 		if (input.horn) {
 			// Players alternate between two horn sounds by even and odd race index.
-			if (STBRaceManager.instance.GetPlayerIndex(this) % 2 == 0) {
+			if ((STBRaceManager.instance ? STBRaceManager.instance.GetPlayerIndex(this) : 0) % 2 == 0) {
 				AudioDatabase.instance.boatHorn.PlayUI();
 			} else {
 				AudioDatabase.instance.boatHornAlt.PlayUI();

@@ -46,6 +46,9 @@ public class ToolsTests : Game
         Assert.True(Printed("[audio] capsized"));
         Assert.Equal(new Rect(0, 0, 1248, 1080), Named("InstructorView").GetComponent<Camera>().pixelRect);
         Assert.Equal(Vector3.one * 2, boat.GetComponent<STBPlayerStabilityUI>().headsUpDisplayParentRect.localScale);
+        Hold(KeyCode.Q, 1); // the horn, without a race manager
+        Frames(5);
+        Assert.Single(output, "[audio] boatHorn");
     }
 
     [Fact]
