@@ -58,8 +58,7 @@ public static partial class Scenes
         shifter.minYaw = -30f;
         shifter.maxYaw = 30f;
 
-        // A deck heeled 20 degrees: the cargo rolls to the low side (at the default 0.2 roll speed no
-        // heel leaves the dead zone).
+        // A deck heeled 20 degrees: the cargo rolls to the low side.
         var roller = Obj("CargoRoller", null, new Vector3(0, 0, 40), typeof(CargoRoller)).GetComponent<CargoRoller>();
         roller.transform.rotation = Quaternion.Euler(0, 0, 20);
         roller.rollSpeed = 2f;

@@ -65,8 +65,8 @@ public class CargoHold : MonoBehaviour
     }
 
     /// <summary>
-    /// Places cargo on the selected column. For multi-cell cargo, the selected X is shifted so the
-    /// offsets stay on the grid. Returns false when the stack is full.
+    /// Places cargo on the selected column. For multi-cell cargo, the selected X and Z are shifted so
+    /// the offsets stay on the grid. Returns false when the stack is full.
     /// </summary>
     public bool LoadCargo(GameObject cargo, List<Vector3Int> adjacentSlots)
     {
@@ -74,17 +74,21 @@ public class CargoHold : MonoBehaviour
 
         if (adjacentSlots.Count > 0)
         {
-            int maxX = selectedSlotX;
-            int minX = selectedSlotX;
+            int maxX = 0;
+            int minX = 0;
+            int maxZ = 0;
+            int minZ = 0;
             foreach (Vector3Int slotOffset in adjacentSlots)
             {
                 maxX = Mathf.Max(slotOffset.x, maxX);
                 minX = Mathf.Min(slotOffset.x, minX);
+                maxZ = Mathf.Max(slotOffset.z, maxZ);
+                minZ = Mathf.Min(slotOffset.z, minZ);
             }
 
             // Pushes the anchor left until the largest X offset fits, and right until the smallest
-            // one does.
-            while (selectedSlotX + maxX > slotsX && selectedSlotX > 0)
+            // one does; the same along Z.
+            while (selectedSlotX + maxX >= slotsX && selectedSlotX > 0)
             {
                 selectedSlotX--;
             }
@@ -92,17 +96,26 @@ public class CargoHold : MonoBehaviour
             {
                 selectedSlotX++;
             }
+            while (selectedSlotZ + maxZ >= slotsZ && selectedSlotZ > 0)
+            {
+                selectedSlotZ--;
+            }
+            while (selectedSlotZ + minZ < 0 && selectedSlotZ < slotsZ)
+            {
+                selectedSlotZ++;
+            }
+            height = GetCargoHeight(selectedSlotX, selectedSlotZ);
 
 
             // Climbs from the column top until every cell covered by the offsets is free at that
-            // level.
+            // level and below the top; with no such level the height becomes slotsY.
             for (int y = height; y < slotsY; y++)
             {
                 bool nextLevel = false;
                 for (int i = 0; i < adjacentSlots.Count; i++)
                 {
                     Vector3Int slotOffset = adjacentSlots[i];
-                    if (slots[selectedSlotX + slotOffset.x][selectedSlotZ + slotOffset.z][y + slotOffset.y] != null)
+                    if (y + slotOffset.y >= slotsY || slots[selectedSlotX + slotOffset.x][selectedSlotZ + slotOffset.z][y + slotOffset.y] != null)
                     {
                         nextLevel = true;
                     }
@@ -113,6 +126,7 @@ public class CargoHold : MonoBehaviour
                     height = y;
                     break;
                 }
+                height = slotsY;
             }
         }
 

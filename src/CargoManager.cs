@@ -110,7 +110,7 @@ public class CargoManager : MonoBehaviour
                 GameObject newCargo = Instantiate(cargoData.cargoPrefab);
                 CargoPickup cargoPickup = newCargo.GetComponent<CargoPickup>();
 
-                // If loading fails, the instantiated cargo remains loose in the scene.
+                // If loading fails, the instantiated cargo is destroyed.
                 if (thisCargoHold.LoadCargo(newCargo, cargoPickup.adjacentSlots))
                 {
                     cargoPickup.triggerCollider.enabled = false;
@@ -121,6 +121,10 @@ public class CargoManager : MonoBehaviour
                     cargoPickup.transform.localPosition += Vector3.up * .3f;
 
                     cargoPickup.transform.ZKlocalPositionTo(desiredLocalPosition, .1f).setEaseType(EaseType.SineOut).start();
+                }
+                else
+                {
+                    Destroy(newCargo);
                 }
             }
         }

@@ -12,7 +12,7 @@ public class CargoRoller : MonoBehaviour
         if (rollingTransform == null)
             return;
 
-        Gizmos.DrawLine(rollingTransform.TransformPoint(new Vector3(0, 0, min)), rollingTransform.TransformPoint(new Vector3(0, 0, max)));
+        Gizmos.DrawLine(rollingTransform.TransformPoint(new Vector3(min, 0, 0)), rollingTransform.TransformPoint(new Vector3(max, 0, 0)));
     }
 
     void Start()
@@ -27,9 +27,8 @@ public class CargoRoller : MonoBehaviour
         // Sideways tilt of this transform drives the roll, so a heeling boat shifts the load
         // toward the low side.
         float yRotation = transform.right.y * rollSpeed * Time.fixedDeltaTime;
-        // Dead zone: tilts under 0.25/rollSpeed in right.y are ignored so a level boat does not
-        // creep.
-        if (Mathf.Abs(yRotation) < 0.25f * Time.fixedDeltaTime)
+        // Dead zone: tilts under 0.25 in right.y are ignored so a level boat does not creep.
+        if (Mathf.Abs(yRotation) < 0.25f * rollSpeed * Time.fixedDeltaTime)
             return;
         newPosition.x -= yRotation;
 

@@ -122,6 +122,29 @@ public class CargoTests : Game
         Assert.True(hold.LoadCargo(high, new List<Vector3Int> { new Vector3Int(1, 0, 0) }));
         Near(new Vector3(-0.8f, Level(1), 0f), high.transform.localPosition);
         Assert.Equal(new[] { 2, 2, 0 }, Row(1));
+        (hold.selectedSlotX, hold.selectedSlotZ) = (2, 2);
+        Assert.True(hold.LoadCargo(Crate(), new List<Vector3Int> { new Vector3Int(-1, 0, 0) }));
+        Assert.Equal(new[] { 1, 2, 2 }, Row(2)); // fits as chosen, so it is not shifted
+
+        // The other raft's hold: Z offsets shift inward too, the height is read where the crate
+        // lands, and a level is taken only where every cell is free and under the top.
+        var two = HoldOf(1);
+        void Stack(int x, int z, int n) { for (int i = 0; i < n; i++) { (two.selectedSlotX, two.selectedSlotZ) = (x, z); two.LoadCargo(Crate(), OneCell); } }
+        Stack(1, 0, 1);
+        (two.selectedSlotX, two.selectedSlotZ) = (2, 0);
+        var shifted = Crate();
+        Assert.True(two.LoadCargo(shifted, new List<Vector3Int> { new Vector3Int(1, 0, 0) }));
+        Near(new Vector3(0f, Level(1), -0.8f), shifted.transform.localPosition);
+        (two.selectedSlotX, two.selectedSlotZ) = (2, 2);
+        Assert.True(two.LoadCargo(Crate(), new List<Vector3Int> { new Vector3Int(0, 0, 1) }));
+        Assert.Equal((1, 1, 1), (two.selectedSlotZ, two.GetCargoHeight(2, 1), two.GetCargoHeight(2, 2)));
+        Stack(0, 2, 3);
+        (two.selectedSlotX, two.selectedSlotZ) = (1, 2);
+        Assert.False(two.LoadCargo(Crate(), new List<Vector3Int> { new Vector3Int(-1, 0, 0) }));
+        Stack(0, 1, 2);
+        Assert.False(two.LoadCargo(Crate(), new List<Vector3Int> { new Vector3Int(0, 1, 0) }));
+        Assert.Equal((0, 2), (two.GetCargoHeight(1, 2), two.GetCargoHeight(0, 1)));
+        Assert.True(Printed("Stack is too high!"));
     }
 
     [Fact]

@@ -153,6 +153,10 @@ public class ToolsTests : Game
         roller.transform.rotation = Quaternion.Euler(0, 0, -20);
         Frames(240);
         Assert.Equal(new Vector3(1, 0, 0), roller.rollingTransform.localPosition);
+        roller.rollSpeed = 0.2f; // the default rolls too
+        roller.transform.rotation = Quaternion.Euler(0, 0, 20);
+        Frames(60);
+        Assert.InRange(roller.rollingTransform.localPosition.x, 0.9f, 0.95f);
     }
 
     [Fact]
