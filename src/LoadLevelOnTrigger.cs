@@ -18,10 +18,9 @@ public class LoadLevelOnTrigger : MonoBehaviour
             yield return null;
         }
         
-        // LoadScene only takes effect at the end of the frame, so the flag is cleared before the
-        // map scene actually replaces this one.
-        SceneManager.LoadScene(0, LoadSceneMode.Single);
-        RRCalculator.pauseRequests = false;
+        // The load only takes effect at the end of the frame, so the flag is cleared once the map
+        // scene has replaced this one.
+        SceneManager.LoadSceneAsync(0, LoadSceneMode.Single).completed += operation => RRCalculator.pauseRequests = false;
     }
 
     private void OnTriggerEnter(Collider other)

@@ -65,9 +65,9 @@ public class NetworkLayerTCP
 		{
 			writer.Write(character);
 		}
-		catch(SocketException e)
+		catch(IOException e)
 		{
-			Debug.LogError("Write failed error code: " + e.ErrorCode);
+			Debug.LogError("Write failed error code: " + (e.InnerException as SocketException)?.ErrorCode);
 			Disconnect();
 		}
 	}
@@ -78,9 +78,9 @@ public class NetworkLayerTCP
 		{
 			writer.Write(integer);
 		}
-		catch(SocketException e)
+		catch(IOException e)
 		{
-			Debug.LogError("Write failed error code: " + e.ErrorCode);
+			Debug.LogError("Write failed error code: " + (e.InnerException as SocketException)?.ErrorCode);
 			Disconnect();
 		}
 	}
@@ -91,9 +91,9 @@ public class NetworkLayerTCP
 		{
 			writer.Write(floatingPoint);
 		}
-		catch(SocketException e)
+		catch(IOException e)
 		{
-			Debug.LogError("Write failed error code: " + e.ErrorCode);
+			Debug.LogError("Write failed error code: " + (e.InnerException as SocketException)?.ErrorCode);
 			Disconnect();
 		}
 	}
@@ -110,9 +110,9 @@ public class NetworkLayerTCP
 			{
 				writer.Write(text[i]);
 			}
-			catch(SocketException e)
+			catch(IOException e)
 			{
-				Debug.LogError("Write failed error code: " + e.ErrorCode);
+				Debug.LogError("Write failed error code: " + (e.InnerException as SocketException)?.ErrorCode);
 				Disconnect();
 			}
 		}
@@ -124,18 +124,18 @@ public class NetworkLayerTCP
 		{
 			writer.Flush();
 		}
-		catch(SocketException e)
+		catch(IOException e)
 		{
-			Debug.LogError("Flush failed error code: " + e.ErrorCode);
+			Debug.LogError("Flush failed error code: " + (e.InnerException as SocketException)?.ErrorCode);
 			Disconnect();
 		}
 	}
 	
 	public byte ReadByte()
 	{
-		// Stream.Read may return zero at end of stream; the byte left from the previous call is
-		// then returned.
-		reader.BaseStream.Read(byteBuffer, 0, 1);
+		// Stream.Read returns zero once the peer has closed; the layer is then DISCONNECTED and the
+		// byte left from the previous call is returned.
+		if (reader.BaseStream.Read(byteBuffer, 0, 1) == 0) Disconnect();
 		
 		return byteBuffer[0];
 	}
@@ -167,9 +167,8 @@ public class NetworkLayerTCP
 			System.Array.Resize(ref charArrayBuffer, length);
 		}
 		
-		// A single Read can return fewer than length bytes; the unread tail then keeps older
-		// buffer contents.
-		reader.BaseStream.Read(stringBuffer, 0, length);
+		// Waits for all length bytes, which may arrive in more than one segment.
+		reader.BaseStream.ReadExactly(stringBuffer, 0, length);
 		
 		for(int i = 0; i < length; i++)
 			charArrayBuffer[i] = (char) stringBuffer[i];
@@ -179,6 +178,7 @@ public class NetworkLayerTCP
 
 	public void Connect(string hostIP, int hostPort, string clientName)
 	{		
+		if (socket != null) socket.Close();
 		socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 		IPAddress ipAddress = IPAddress.Parse(hostIP);
 		
@@ -195,7 +195,7 @@ public class NetworkLayerTCP
 	}
 	
 	/// <summary>
-	/// Only changes the state; the socket and streams stay open.
+	/// Only changes the state; the socket and streams stay open until the next Connect closes them.
 	/// </summary>
 	public void Disconnect()
 	{

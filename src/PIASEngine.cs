@@ -157,6 +157,7 @@ public class PIASEngine {
 			// reply.
 			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 			CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.InvariantCulture;
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			hasSetupCulture = true;
 		}
 

@@ -367,8 +367,7 @@ public class STBRaceManager : MonoBehaviour
             Debug.Log("Post race - waiting for rrcalc to finish...");
             yield return null;
         }
-        SceneManager.LoadScene(0);
-        RRCalculator.pauseRequests = false;
+        SceneManager.LoadSceneAsync(0).completed += operation => RRCalculator.pauseRequests = false;
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ public class STest : MonoBehaviour {
 	public static bool IsPointWithinCollider(Collider collider, Vector3 point) {
 		// ClosestPoint returns the point itself when it lies inside, so only a near-zero distance
 		// counts as inside.
-		return (collider.ClosestPoint(point) - point).sqrMagnitude < Mathf.Epsilon * Mathf.Epsilon;
+		return (collider.ClosestPoint(point) - point).sqrMagnitude < Mathf.Epsilon;
 	}
 
     private void FixedUpdate() {

@@ -13,10 +13,9 @@ public class SimpleSceneLoader : UnityEngine.MonoBehaviour {
             UnityEngine.Debug.Log("Exit to map - waiting for rrcalc...");
             yield return null;
         }
-        // LoadScene only takes effect next frame, so calculators stay paused through the switch;
-        // clearing the flag before this line would let new requests start against the old scene.
-        UnityEngine.SceneManagement.SceneManager.LoadScene(0);
-        RRCalculator.pauseRequests = false;
+        // The load only takes effect after this frame, so the flag is cleared once it completes;
+        // clearing it earlier would let new requests start against the old scene.
+        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(0).completed += operation => RRCalculator.pauseRequests = false;
     }
 
     void LateUpdate() {

@@ -22,7 +22,7 @@ public class VersionChecker : MonoBehaviour
 		// keeps the placeholder for the later replacements.
 		versionText.text = originalString.Replace("%version%", "(" + Application.version + ")");
 
-		UnityWebRequest www = UnityWebRequest.Get(versionUrl);
+		using UnityWebRequest www = UnityWebRequest.Get(versionUrl);
 		yield return www.SendWebRequest();
 
 		if (www.error == null)

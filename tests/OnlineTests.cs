@@ -122,7 +122,7 @@ public class OnlineTests : Game
             Stop(relay);
             // A drop shows once a write fails (empty messages: the relay skips them).
             for (int i = 0; i < 200 && layer.GetState() == State.CONNECTED; i++, Thread.Sleep(10))
-                try { layer.WriteByte(0); layer.Flush(); } catch (IOException) { }
+                { layer.WriteByte(0); layer.Flush(); }
             Assert.Equal(State.DISCONNECTED, layer.GetState());
             relay = StartServer("Relay", Port);
             layer.Connect("127.0.0.1", Port, "Unity");
@@ -157,6 +157,11 @@ public class OnlineTests : Game
             tcp.GetStream().Write(new byte[] { 1 }.Concat(Str("Relay")).Concat(new byte[] { 6, (byte)tag.Length, 5 })
                 .Concat(Encoding.ASCII.GetBytes(tag + "hello")).Concat(new byte[] { 5 }).Concat(Tag(tag, 7.5f)).ToArray());
             Assert.True(Until(() => manager.database[tag] == 7.5f));
+            // A tag that arrives in two segments is read whole.
+            var split = new byte[] { 5 }.Concat(Tag("WB_PERSON02_POSITION(2)", 8.5f)).ToArray();
+            tcp.GetStream().Write(split, 0, 12);
+            System.Threading.Tasks.Task.Delay(300).ContinueWith(_ => tcp.GetStream().Write(split, 12, split.Length - 12));
+            Assert.True(Until(() => manager.database["WB_PERSON02_POSITION(2)"] == 8.5f));
             Assert.True(Printed("We received: Relay"));
             Assert.False(Printed("Unknown message type"));
         }

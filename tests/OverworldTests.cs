@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -88,6 +90,8 @@ public class OverworldTests : Game
         Assert.True(rb.velocity.magnitude > 1f);
     }
 
+    static IEnumerator Watch(List<bool> paused) { while (true) { paused.Add(RRCalculator.pauseRequests); yield return null; } }
+
     [Fact]
     public void EscapeLeavesForTheMapOnlyOnceNoCalculatorRuns()
     {
@@ -104,7 +108,11 @@ public class OverworldTests : Game
         Assert.True(Printed("Exit to map - waiting for rrcalc..."));
         Assert.False(Printed("[scene] Overworld"));
         active.SetValue(null, null);
+        var paused = new List<bool>(); // as the old scene's later coroutines see it, until it is gone
+        new GameObject("Watcher").AddComponent<MonoBehaviour>().StartCoroutine(Watch(paused));
         Frames(2);
         Assert.True(Printed("[scene] Overworld"));
+        Assert.DoesNotContain(false, paused);
+        Assert.False(RRCalculator.pauseRequests);
     }
 }

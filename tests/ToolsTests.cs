@@ -126,6 +126,8 @@ public class ToolsTests : Game
         Assert.InRange(cargo.x, -0.2f, -0.18f); // 17 frames: 14 physics steps
         Assert.Equal(cargo, roller.GetComponentInChildren<FixedJoint>().connectedAnchor);
         Assert.True(Printed("Hoi"));
+        var outer = Named("OuterBox").GetComponent<BoxCollider>();
+        Assert.Equal((true, false), (STest.IsPointWithinCollider(outer, new Vector3(1, 0, 50)), STest.IsPointWithinCollider(outer, new Vector3(2, 0, 50))));
     }
 
     [Fact]
