@@ -116,8 +116,7 @@ public class InstructorBoatController : MonoBehaviour
             capsizedTimer -= Time.deltaTime;
             if (capsizedTimer <= 0)
             {
-                // The reset restores the timer. It is not restored when the boat rights itself
-                // early, so the next capsize waits less.
+                // The reset restores the timer, as does righting itself early.
                 capsizedTimer = capsizedTimeToReset;
                 Vector3 localEulerAngles = boatController.transform.localEulerAngles;
                 localEulerAngles.x = 0f;
@@ -128,6 +127,10 @@ public class InstructorBoatController : MonoBehaviour
 
                 Events.instance.Raise(new CapsizedEvent() { boatController = boatController });
             }
+        }
+        else
+        {
+            capsizedTimer = capsizedTimeToReset;
         }
     }
 }

@@ -203,8 +203,8 @@ public class STBRaceManager : MonoBehaviour
         var trackElements = FindObjectsOfType<STBTrackElement>();
         segmentsTimes = new float[trackElements.Length];
 
-        // Assigning replaces any other onPreCull handler, whereas OnDestroy only removes this one.
-        Camera.onPreCull = OnPreCulling;
+        // Added beside any other onPreCull handler; OnDestroy removes only this one.
+        Camera.onPreCull += OnPreCulling;
 
         Events.instance.AddListener<CheckpointTriggeredEvent>(PlayerHitTrackElement);
         Events.instance.AddListener<StrandingManager.PlayerStrandedEvent>(OnPlayerStrandedEvent);
@@ -448,7 +448,7 @@ public class STBRaceManager : MonoBehaviour
                         Events.instance.Raise(new CapsizedEvent() { boatController = playerInfo[i].boatController });
                     }
                 } else {
-                    timeToReset = RESET_TIME;
+                    playerInfo[i].capsizedTimer = RacePlayerInfo.capsizedTimeToReset;
                 }
             }
 
@@ -524,7 +524,7 @@ public class STBRaceManager : MonoBehaviour
                     PlayerFinishedTrack(i);
                 }
                 playerInfo[i].ui.warningMissedCheckpointGameObject.SetActive(false);
-            } else if (playerInfo[i].nextGoal >= elementCount && elementIndex == 0) {
+            } else if (playerInfo[i].nextGoal >= elementCount && elementIndex == 0 && playerInfo[i].finishedPosition == -1) {
                 playerInfo[i].lap++;
                 playerInfo[i].nextGoal = 1;
                 if (playerInfo[i].lap == GameConfig.instance.raftRace.numberOfLaps)

@@ -146,7 +146,7 @@ public class STDBoatController : MonoBehaviour
 			boatRigidbody.AddRelativeTorque( new Vector3( 0, - controlAxis.x, 0) * Time.fixedDeltaTime * v.magnitude * coastingRudderAmount, ForceMode.Acceleration);
 		}
 		
-		var forceToApply = transform.TransformPoint(f);
+		var forceToApply = transform.TransformDirection(f);
 		
 		// Thrust is skipped when there is no input or the boat is upside down (transform.up.y <=
 		// 0).
@@ -174,7 +174,7 @@ public class STDBoatController : MonoBehaviour
 			
 			if (boatSlot == 0) {
 				Vector3 f2 = Quaternion.Euler( 0, propellerYaw, 0 ) * ( Vector3.forward * -boostForce );
-				boatRigidbody.AddForceAtPosition( transform.TransformPoint(f2), transform.TransformPoint(forceOrigin + boostForceOffset), ForceMode.Impulse );
+				boatRigidbody.AddForceAtPosition( transform.TransformDirection(f2), transform.TransformPoint(forceOrigin + boostForceOffset), ForceMode.Impulse );
 				ApplyFuel(-fuelPerCoin);
 				AudioManager.instance.PlaySoundUI(AudioDatabase.instance.powerUpBoostUse);
 			}

@@ -122,6 +122,7 @@ public class STDTrack : MonoBehaviour
 		}
 
 		Mesh m = trackMeshFilter.sharedMesh;
+		m.Clear();
 		m.vertices = vertices.ToArray();
 		m.uv = uvs.ToArray();
 		m.SetIndices(triangles.ToArray(), MeshTopology.Triangles, 0);
@@ -148,8 +149,10 @@ public class STDTrack : MonoBehaviour
 			// shifts the indices.
 			for (var i = trackCollidersHolder.childCount - 1; i >= 0; i--) {
 				if (Application.isPlaying) {
+					Destroy(trackCollidersHolder.GetChild(i).GetComponent<MeshCollider>().sharedMesh);
 					Destroy(trackCollidersHolder.GetChild(i).gameObject);
 				} else {
+					DestroyImmediate(trackCollidersHolder.GetChild(i).GetComponent<MeshCollider>().sharedMesh);
 					DestroyImmediate(trackCollidersHolder.GetChild(i).gameObject);
 				}
 			}

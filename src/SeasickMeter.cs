@@ -39,6 +39,11 @@ public class SeasickMeter : MonoBehaviour
         return null;
     }
 
+    void Start()
+    {
+        lastRotation = boatRigidbody.transform.rotation;
+    }
+
     void FixedUpdate()
     {
         // Adds the angle turned since the previous step and subtracts 20 degrees per second,

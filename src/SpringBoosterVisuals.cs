@@ -32,10 +32,12 @@ public class SpringBoosterVisuals : MonoBehaviour
 
         gearTransform.Rotate(0.0f, -boatController.boatRigidbody.velocity.magnitude * Time.deltaTime * 10.0f, 0.0f, Space.Self);
 
-        // Keeps this object's active state the same as the crow's nest.
-        if(crowsNest.gameObject.activeSelf != gameObject.activeSelf)
+        // Keeps this object's children active only while the crow's nest is; this object stays
+        // active so that it keeps checking.
+        if(crowsNest.gameObject.activeSelf != springTransform.gameObject.activeSelf)
         {
-            gameObject.SetActive(crowsNest.gameObject.activeSelf);
+            foreach (Transform child in transform)
+                child.gameObject.SetActive(crowsNest.gameObject.activeSelf);
         }
     }
 }

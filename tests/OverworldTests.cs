@@ -56,6 +56,7 @@ public class OverworldTests : Game
         Assert.Equal(rb.mass / (1027f * 15f), -bottom, 1);
         Assert.InRange(rb.velocity.magnitude, 0f, 0.1f);
         Assert.InRange(rb.transform.up.y, 0.99f, 1f);
+        Assert.InRange(Raft.GetComponent<SeasickMeter>().accumulatedAngleDifference, 0f, 10f); // calm water: no seasickness
     }
 
     [Fact]

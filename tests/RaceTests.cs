@@ -62,6 +62,12 @@ public class RaceTests : Game
         Assert.Equal(new[] { "3", "2", "1", "GO!" }, output.Where(l => l.StartsWith("[ui] CountDown/Text: ")).Select(l => l.Substring(21)).ToArray());
         Assert.Equal(STBRaceManager.RACE_STATE.RACE, Manager.GetRaceState());
         Assert.True(Printed("[ui] FinishLine/Text: Start"));
+        var crow = Boat(0).GetComponent<BoatPowers>().crowVisuals;
+        crow.SetActive(false);
+        Frames(1);
+        crow.SetActive(true);
+        Frames(1);
+        Assert.True(Boat(0).GetComponentInChildren<SpringBoosterVisuals>(true).springTransform.gameObject.activeInHierarchy);
 
         for (int g = 0; g < gateZ.Length; g++)
         {
@@ -117,6 +123,10 @@ public class RaceTests : Game
         StartRace(laps: laps);
         Hit(0, 0, 1, 2, 3);
         Assert.Equal(laps == 1, Manager.PlayerHasFinishedRace(Boat(0)));
+        var camera = Object.FindObjectsOfType<STBBoatCamera>().First(c => c.enabled && c.boatController == Boat(0));
+        float distance = camera.distance;
+        if (laps == 1) Hit(0, 0); // drifting back over the line after finishing
+        Assert.Equal(distance, camera.distance);
         if (laps == 2)
         {
             Assert.Equal("1 / 2", Hud(0, "Lap"));
@@ -158,6 +168,11 @@ public class RaceTests : Game
         Place(0, new Vector3(laneX[0], 0f, -100f), 1);
         boat.boatRigidbody.isKinematic = true;
         boat.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+        Frames(60);
+        boat.transform.rotation = Quaternion.identity; // rights itself before the reset
+        Frames(1);
+        output.Clear();
+        boat.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
         Frames(100);
         Assert.True(boat.transform.up.y < 0f);
         Frames(30);
@@ -184,6 +199,21 @@ public class RaceTests : Game
         // After the last gate the next one is gate 0, reached from gate 3's side.
         Assert.Equal(gatesPassed == 4 ? next - 10f : next + 10f, Boat(0).transform.position.z, 1);
         Assert.Equal(0f, Boat(0).transform.position.x, 1);
+    }
+
+    [Fact]
+    public void ThrustAndBoostPushAlongTheRaftFarFromTheOrigin()
+    {
+        StartRace();
+        var body = Boat(0).boatRigidbody;
+        Place(0, new Vector3(3000f, 0f, -50f));
+        Hold(KeyCode.W, 30);
+        Assert.True(Mathf.Abs(body.velocity.x) < 0.02f * -body.velocity.z, body.velocity.ToString());
+        Boat(0).ApplyFuel(1f);
+        Place(0, new Vector3(3000f, 0f, -50f));
+        Hold(KeyCode.E, 1);
+        Frames(1); // the release is read in Update, the boost in the next physics step
+        Assert.True(Mathf.Abs(body.velocity.x) < 0.02f * -body.velocity.z, body.velocity.ToString());
     }
 
     [Fact]

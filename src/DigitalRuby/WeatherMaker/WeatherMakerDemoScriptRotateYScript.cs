@@ -12,7 +12,7 @@ namespace DigitalRuby.WeatherMaker
 		private void Update()
 		{
 			// RotationSpeed is in degrees per second, independent of frame rate.
-			transform.Rotate(transform.up, Time.deltaTime * RotationSpeed, Space.Self);
+			transform.Rotate(Vector3.up, Time.deltaTime * RotationSpeed, Space.Self);
 		}
 	}
 }
