@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -122,7 +123,10 @@ public class OnlineTests : Game
             Stop(relay);
             // A drop shows once a write fails (empty messages: the relay skips them).
             for (int i = 0; i < 200 && layer.GetState() == State.CONNECTED; i++, Thread.Sleep(10))
-                { layer.WriteByte(0); layer.Flush(); }
+            {
+                layer.WriteByte(0);
+                layer.Flush();
+            }
             Assert.Equal(State.DISCONNECTED, layer.GetState());
             relay = StartServer("Relay", Port);
             layer.Connect("127.0.0.1", Port, "Unity");
@@ -160,7 +164,7 @@ public class OnlineTests : Game
             // A tag that arrives in two segments is read whole.
             var split = new byte[] { 5 }.Concat(Tag("WB_PERSON02_POSITION(2)", 8.5f)).ToArray();
             tcp.GetStream().Write(split, 0, 12);
-            System.Threading.Tasks.Task.Delay(300).ContinueWith(_ => tcp.GetStream().Write(split, 12, split.Length - 12));
+            Task.Delay(300).ContinueWith(_ => tcp.GetStream().Write(split, 12, split.Length - 12));
             Assert.True(Until(() => manager.database["WB_PERSON02_POSITION(2)"] == 8.5f));
             Assert.True(Printed("We received: Relay"));
             Assert.False(Printed("Unknown message type"));

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Net;
+using System.Reflection;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -11,7 +13,7 @@ public class StabilityTests : Game, IDisposable
     public void Dispose()
     {
         canned?.Close();
-        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         StabilityEngineRequestManager.address = "http://127.0.0.1:5081/";
     }
 
@@ -64,11 +66,11 @@ public class StabilityTests : Game, IDisposable
     public void AGoodReplyIsParsedIntoResultAndCurve()
     {
         // A comma-decimal locale at the first calculation of a run.
-        var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
         comma.NumberFormat.NumberDecimalSeparator = ",";
         comma.NumberFormat.NumberGroupSeparator = ".";
-        System.Globalization.CultureInfo.CurrentCulture = comma;
-        typeof(PIASEngine).GetField("hasSetupCulture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        CultureInfo.CurrentCulture = comma;
+        typeof(PIASEngine).GetField("hasSetupCulture", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         var pe = Calculate("0 #\n1200 0.1 0.5 -0.2 #\n0.3 #\n2 #\n-0.5 -0.1 #\n0.5 0.1 #\n2.5 -1 #\n");
         Assert.False(pe.lastCalculationFailed);
         Assert.Equal(1200f, pe.lastResult.totaal_gewicht);
